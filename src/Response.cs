@@ -1,0 +1,19 @@
+namespace BotCitasService;
+using System.Collections.Generic;
+
+/// <summary>
+/// Per-message result from the API; matched to appointments by list position, not by number.
+/// </summary>
+public class ResponseData {
+    public string celular { get; set; }
+    public int id_sms { get; set; }
+}
+
+/// <summary>
+/// Top-level API reply; data must hold at least as many entries as messages sent.
+/// </summary>
+public class Response {
+    public string message { get; set; }
+    public string status { get; set; }
+    public List<ResponseData> data { get; set; }
+}
