@@ -16,7 +16,7 @@ public class Program
     /// </summary>
     public static List<Cita> GetInfoCitas()
     {
-        string connectionString = "Server=192.168.18.154;Database=clinicdb;User ID=postgres;Password=YOUR_DB_PASSWORD;Port=5432;Include Error Detail=true";
+        string connectionString = Environment.GetEnvironmentVariable("BOTCITAS_DB") ?? "Server=192.168.18.154;Database=clinicdb;User ID=postgres;Password=YOUR_DB_PASSWORD;Port=5432;Include Error Detail=true";
 
         using var connection = new NpgsqlConnection(connectionString);
         connection.Open();
@@ -107,10 +107,10 @@ public class Program
         while (reader.Read())
         {
             // id_cita comes from datoscita, which the query builds by joining four ids with
-            // hyphens, so Convert.ToInt32 throws on any row it returns.
+            // hyphens; its first part is the cita_id.
             data.Add(new Cita
             {
-                id_cita = Convert.ToInt32(reader["id_cita"]),
+                id_cita = Convert.ToInt32(Convert.ToString(reader["id_cita"]).Split('-')[0]),
                 id_especialidad = Convert.ToInt32(reader["id_especialidad"]),
                 id_paciente = Convert.ToInt32(reader["id_paciente"]),
                 paciente = Convert.ToString(reader["nombre"]),
@@ -135,7 +135,7 @@ public class Program
     {
         try
         {
-            string connectionString = "Server=192.168.18.154;Database=clinicdb;User ID=postgres;Password=YOUR_DB_PASSWORD;Port=5432;Include Error Detail=true";
+            string connectionString = Environment.GetEnvironmentVariable("BOTCITAS_DB") ?? "Server=192.168.18.154;Database=clinicdb;User ID=postgres;Password=YOUR_DB_PASSWORD;Port=5432;Include Error Detail=true";
             using var connection = new NpgsqlConnection(connectionString);
             connection.Open();
 
