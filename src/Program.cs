@@ -147,7 +147,7 @@ public class Program
             // A send counts as successful exactly when the API returned an id.
             cmd.Parameters.AddWithValue("@sms_exitoso", cita.id_sms != null);
             cmd.Parameters.AddWithValue("@sms_fecha_registro", DateTime.Now);
-            cmd.Parameters.AddWithValue("@sms_numero_id", cita.id_sms);
+            cmd.Parameters.AddWithValue("@sms_numero_id", (object)cita.id_sms ?? DBNull.Value);
 
             cmd.ExecuteNonQuery();
 

@@ -57,7 +57,7 @@ public static class Db
     public static void Cita(int cita, int paciente, string celular, int dias = 0, int mensaje = 0, string estado = "Atendido")
     {
         Insert("ate_cita", cita, 12, 1, 3, paciente, "Ana", "Rojas", "Paz", 1, paciente, estado);
-        Insert("ate_citado", cita, 12, paciente, 1, celular, DateOnly.FromDateTime(DateTime.Today.AddDays(dias)), mensaje);
+        Insert("ate_citado", cita, 12, paciente, 1, celular, DateTime.Today.AddDays(dias), mensaje);
         Insert("sales_paciente", paciente, paciente, 1);
         Insert("users", paciente, paciente);
         Insert("caja_solicitud", cita, 3, paciente, "S", "", Fecha);

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Xunit;
 
@@ -29,5 +30,22 @@ public class ProgramTests
             Assert.Equal("CARDIOLOGIA", c.especialidad);
             Assert.Equal(Db.Fecha, c.fecha);
         });
+    }
+
+    [Fact]
+    public void InsertRespuesta_StoresResultWithOrWithoutIdAndFlagsPatient()
+    {
+        Db.Reset();
+        Db.Insert("ate_citado", 100, 12, 7, 1, "+5198765432", DateTime.Today, 0);
+        Db.Insert("ate_citado", 101, 12, 8, 1, "+5191234567", DateTime.Today, 0);
+
+        Assert.True(Program.insert_respuesta(new Cita { id_cita = 100, id_paciente = 7, id_sms = 55 }));
+        Assert.True(Program.insert_respuesta(new Cita { id_cita = 101, id_paciente = 8, id_sms = null }));
+
+        var stored = Db.Rows("SELECT cita_id, citado_id, sms_exitoso, sms_numero_id, sms_fecha_registro IS NOT NULL FROM ate_respuesta_sms ORDER BY cita_id");
+        Assert.Equal(new object[] { 100, 7, true, 55, true }, stored[0]);
+        Assert.Equal(new object[] { 101, 8, false, DBNull.Value, true }, stored[1]);
+        Assert.Equal(2, stored.Count);
+        Assert.All(Db.Rows("SELECT citado_mensaje FROM ate_citado"), row => Assert.Equal(1, row[0]));
     }
 }
