@@ -179,7 +179,7 @@ public class Program
     public static async Task<object> SendMessagesAsync(List<Cita> citas)
     {
         using var client = new HttpClient();
-        HttpRequestMessage httpRequest = new HttpRequestMessage(HttpMethod.Post, "https://api.messaging.example/api/whatsapp/sendMessage");
+        HttpRequestMessage httpRequest = new HttpRequestMessage(HttpMethod.Post, Environment.GetEnvironmentVariable("BOTCITAS_API_URL") ?? "https://api.messaging.example/api/whatsapp/sendMessage");
         Console.WriteLine("cant: " + citas.Count);
         List<Message> data = new List<Message>();
         // Substring(1) drops the leading plus, turning "+51987654321" into "51987654321"; the

@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace BotCitasService.Tests;
@@ -47,5 +49,36 @@ public class ProgramTests
         Assert.Equal(new object[] { 101, 8, false, DBNull.Value, true }, stored[1]);
         Assert.Equal(2, stored.Count);
         Assert.All(Db.Rows("SELECT citado_mensaje FROM ate_citado"), row => Assert.Equal(1, row[0]));
+    }
+
+    [Fact]
+    public async Task Main_SendsEveryReminderAndRecordsEachResult()
+    {
+        Db.Reset();
+        Db.Cita(100, 7, "+5198765432");
+        Db.Cita(101, 8, "+5191234567");
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        try
+        {
+            await Program.Main(new string[0]);
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+
+        var stored = Db.Rows("SELECT cita_id, sms_exitoso, sms_numero_id FROM ate_respuesta_sms ORDER BY cita_id");
+        Assert.Equal(new object[] { 100, 101 }, stored.Select(row => row[0]));
+        Assert.All(stored, row => Assert.Equal(true, row[1]));
+        var ids = stored.Select(row => (int)row[2]).ToList();
+        Assert.All(ids, id => Assert.True(id > 0));
+        Assert.NotEqual(ids[0], ids[1]);
+        Assert.All(Db.Rows("SELECT citado_mensaje FROM ate_citado"), row => Assert.Equal(1, row[0]));
+        Assert.Contains("range -> 2", output.ToString());
+        Assert.Contains("\"5198765432\"", output.ToString());
+        Assert.Contains("\"5191234567\"", output.ToString());
+        Assert.Contains("finish", output.ToString());
     }
 }
