@@ -45,9 +45,9 @@ public class ProgramTests
         Assert.True(Program.insert_respuesta(new Cita { id_cita = 101, id_paciente = 8, id_sms = null }));
 
         var stored = Db.Rows("SELECT cita_id, citado_id, sms_exitoso, sms_numero_id, sms_fecha_registro IS NOT NULL FROM ate_respuesta_sms ORDER BY cita_id");
+        Assert.Equal(2, stored.Count);
         Assert.Equal(new object[] { 100, 7, true, 55, true }, stored[0]);
         Assert.Equal(new object[] { 101, 8, false, DBNull.Value, true }, stored[1]);
-        Assert.Equal(2, stored.Count);
         Assert.All(Db.Rows("SELECT citado_mensaje FROM ate_citado"), row => Assert.Equal(1, row[0]));
     }
 
