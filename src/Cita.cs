@@ -8,6 +8,8 @@ using System;
 public class Cita
 {
     public int id_cita {get; set;}
+    public int id_consultorio {get; set;}
+    public int id_servicio {get; set;}
     public int? id_sms { get; set; }
     public int id_especialidad {get; set;}
     public int id_paciente {get; set;}

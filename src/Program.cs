@@ -107,10 +107,12 @@ public class Program
         while (reader.Read())
         {
             // id_cita comes from datoscita, which the query builds by joining four ids with
-            // hyphens; its first part is the cita_id.
+            // hyphens: cita_id, consultorio_id, servicio_id and especial_id.
             data.Add(new Cita
             {
                 id_cita = Convert.ToInt32(Convert.ToString(reader["id_cita"]).Split('-')[0]),
+                id_consultorio = Convert.ToInt32(Convert.ToString(reader["id_cita"]).Split('-')[1]),
+                id_servicio = Convert.ToInt32(Convert.ToString(reader["id_cita"]).Split('-')[2]),
                 id_especialidad = Convert.ToInt32(reader["id_especialidad"]),
                 id_paciente = Convert.ToInt32(reader["id_paciente"]),
                 paciente = Convert.ToString(reader["nombre"]),
@@ -158,10 +160,8 @@ public class Program
             using var cmd2 = new NpgsqlCommand(query2, connection);
             cmd2.Parameters.AddWithValue("@cita_id", cita.id_cita);
             cmd2.Parameters.AddWithValue("@citado_id", cita.id_paciente);
-            // The service and office ids are fixed values here rather than taken from the
-            // appointment, so only rows with serv_id 1 and consul_id 12 are updated.
-            cmd2.Parameters.AddWithValue("@serv_id", 1);
-            cmd2.Parameters.AddWithValue("@consul_id", 12);
+            cmd2.Parameters.AddWithValue("@serv_id", cita.id_servicio);
+            cmd2.Parameters.AddWithValue("@consul_id", cita.id_consultorio);
 
             cmd2.ExecuteNonQuery();
 
@@ -203,15 +203,15 @@ public class Program
         HttpResponseMessage httpResponse = await client.SendAsync(httpRequest); //We send the content
         var responseClient = httpResponse.Content is object ? await httpResponse.Content.ReadAsStringAsync() : null;
         Console.WriteLine(responseClient);
-        // The reply is parsed without checking the HTTP status; a body that is missing or lacks
-        // data makes the lines below throw.
-        Response response = JsonConvert.DeserializeObject<Response>(responseClient);
-        Console.WriteLine("cant: " + response.data.Count.ToString());
+        // An error status, an empty body or a reply without data leaves every id_sms null, so
+        // each send is stored as failed.
+        Response response = httpResponse.IsSuccessStatusCode ? JsonConvert.DeserializeObject<Response>(responseClient) : null;
+        Console.WriteLine("cant: " + response?.data?.Count.ToString());
         // Results are assigned by index, so this relies on the API returning one entry per message
-        // in send order; fewer entries cause an out-of-range exception partway through.
+        // in send order; a message without an entry is stored as failed.
         for(int i = 0; i < citas.Count; ++i)
         {
-            citas[i].id_sms = response.data[i].id_sms;
+            citas[i].id_sms = response?.data?.Count > i ? response.data[i].id_sms : null;
             // The boolean result is ignored, so a failed insert or update leaves that patient
             // unflagged and eligible again on the next run.
             insert_respuesta(citas[i]);

@@ -6,11 +6,11 @@ using System.Collections.Generic;
 /// </summary>
 public class ResponseData {
     public string celular { get; set; }
-    public int id_sms { get; set; }
+    public int? id_sms { get; set; }
 }
 
 /// <summary>
-/// Top-level API reply; data must hold at least as many entries as messages sent.
+/// Top-level API reply; a message without an entry in data counts as a failed send.
 /// </summary>
 public class Response {
     public string message { get; set; }

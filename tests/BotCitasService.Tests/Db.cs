@@ -51,13 +51,13 @@ public static class Db
     }
 
     /// <summary>
-    /// One appointment with service 1 through every join the load query makes; the patient id also
-    /// stands as citado, user and patient.
+    /// One appointment through every join the load query makes; the patient id also stands as
+    /// citado, user and patient.
     /// </summary>
-    public static void Cita(int cita, int paciente, string celular, int dias = 0, int mensaje = 0, string estado = "Atendido")
+    public static void Cita(int cita, int paciente, string celular, int dias = 0, int mensaje = 0, string estado = "Atendido", int consultorio = 12, int servicio = 1)
     {
-        Insert("ate_cita", cita, 12, 1, 3, paciente, "Ana", "Rojas", "Paz", 1, paciente, estado);
-        Insert("ate_citado", cita, 12, paciente, 1, celular, DateTime.Today.AddDays(dias), mensaje);
+        Insert("ate_cita", cita, consultorio, servicio, 3, paciente, "Ana", "Rojas", "Paz", 1, paciente, estado);
+        Insert("ate_citado", cita, consultorio, paciente, servicio, celular, DateTime.Today.AddDays(dias), mensaje);
         Insert("sales_paciente", paciente, paciente, 1);
         Insert("users", paciente, paciente);
         Insert("caja_solicitud", cita, 3, paciente, "S", "", Fecha);

@@ -39,10 +39,10 @@ public class ProgramTests
     {
         Db.Reset();
         Db.Insert("ate_citado", 100, 12, 7, 1, "+5198765432", DateTime.Today, 0);
-        Db.Insert("ate_citado", 101, 12, 8, 1, "+5191234567", DateTime.Today, 0);
+        Db.Insert("ate_citado", 101, 14, 8, 2, "+5191234567", DateTime.Today, 0);
 
-        Assert.True(Program.insert_respuesta(new Cita { id_cita = 100, id_paciente = 7, id_sms = 55 }));
-        Assert.True(Program.insert_respuesta(new Cita { id_cita = 101, id_paciente = 8, id_sms = null }));
+        Assert.True(Program.insert_respuesta(new Cita { id_cita = 100, id_consultorio = 12, id_servicio = 1, id_paciente = 7, id_sms = 55 }));
+        Assert.True(Program.insert_respuesta(new Cita { id_cita = 101, id_consultorio = 14, id_servicio = 2, id_paciente = 8, id_sms = null }));
 
         var stored = Db.Rows("SELECT cita_id, citado_id, sms_exitoso, sms_numero_id, sms_fecha_registro IS NOT NULL FROM ate_respuesta_sms ORDER BY cita_id");
         Assert.Equal(2, stored.Count);
@@ -56,7 +56,7 @@ public class ProgramTests
     {
         Db.Reset();
         Db.Cita(100, 7, "+5198765432");
-        Db.Cita(101, 8, "+5191234567");
+        Db.Cita(101, 8, "+5191234567", consultorio: 14, servicio: 2);
         var output = new StringWriter();
         var console = Console.Out;
         Console.SetOut(output);
