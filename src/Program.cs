@@ -108,11 +108,12 @@ public class Program
         {
             // id_cita comes from datoscita, which the query builds by joining four ids with
             // hyphens: cita_id, consultorio_id, servicio_id and especial_id.
+            string[] datoscita = Convert.ToString(reader["id_cita"]).Split('-');
             data.Add(new Cita
             {
-                id_cita = Convert.ToInt32(Convert.ToString(reader["id_cita"]).Split('-')[0]),
-                id_consultorio = Convert.ToInt32(Convert.ToString(reader["id_cita"]).Split('-')[1]),
-                id_servicio = Convert.ToInt32(Convert.ToString(reader["id_cita"]).Split('-')[2]),
+                id_cita = Convert.ToInt32(datoscita[0]),
+                id_consultorio = Convert.ToInt32(datoscita[1]),
+                id_servicio = Convert.ToInt32(datoscita[2]),
                 id_especialidad = Convert.ToInt32(reader["id_especialidad"]),
                 id_paciente = Convert.ToInt32(reader["id_paciente"]),
                 paciente = Convert.ToString(reader["nombre"]),
