@@ -198,8 +198,7 @@ public class Program
             type_send = "1",
             data = data
         };
-        string dataAsJSON1 = JsonConvert.SerializeObject(aux);
-        httpRequest.Content = new StringContent(dataAsJSON1, Encoding.UTF8, "application/json");
+        httpRequest.Content = new StringContent(JsonConvert.SerializeObject(aux), Encoding.UTF8, "application/json");
         // An empty appointment list still triggers a request with an empty data array.
         HttpResponseMessage httpResponse = await client.SendAsync(httpRequest); //We send the content
         var responseClient = httpResponse.Content is object ? await httpResponse.Content.ReadAsStringAsync() : null;
