@@ -191,14 +191,14 @@ public class Program
                 message = "Buen día "+citas[i].paciente+@", le informamos que su próxima cita es el "+citas[i].fecha.ToString("dd-MM-yyyy")+@" al medio día en el consultorio "+citas[i].especialidad+@", IMPORTANTE solo se permitira 15 minutos de tolerancia luego de ello se le dará por NO ASISTIDA y debera esperar atención libre. Si no va asistir puede anular de forma sencilla a través de la aplicación CitasApp en el siguiente link: citasapp.example/app. Saludos cordiales"
             });
         }
-        RequestMessage aux = new RequestMessage
+        RequestMessage requestMessage = new RequestMessage
         {
             token = "YOUR_API_TOKEN",
             email = "sender@example.com",
             type_send = "1",
             data = data
         };
-        httpRequest.Content = new StringContent(JsonConvert.SerializeObject(aux), Encoding.UTF8, "application/json");
+        httpRequest.Content = new StringContent(JsonConvert.SerializeObject(requestMessage), Encoding.UTF8, "application/json");
         // An empty appointment list still triggers a request with an empty data array.
         HttpResponseMessage httpResponse = await client.SendAsync(httpRequest); //We send the content
         var responseClient = httpResponse.Content is object ? await httpResponse.Content.ReadAsStringAsync() : null;
