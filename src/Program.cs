@@ -201,11 +201,11 @@ public class Program
         httpRequest.Content = new StringContent(JsonConvert.SerializeObject(requestMessage), Encoding.UTF8, "application/json");
         // An empty appointment list still triggers a request with an empty data array.
         HttpResponseMessage httpResponse = await client.SendAsync(httpRequest); //We send the content
-        var responseClient = httpResponse.Content is object ? await httpResponse.Content.ReadAsStringAsync() : null;
-        Console.WriteLine(responseClient);
+        var responseBody = httpResponse.Content is object ? await httpResponse.Content.ReadAsStringAsync() : null;
+        Console.WriteLine(responseBody);
         // An error status, an empty body or a reply without data leaves every id_sms null, so
         // each send is stored as failed.
-        Response response = httpResponse.IsSuccessStatusCode ? JsonConvert.DeserializeObject<Response>(responseClient) : null;
+        Response response = httpResponse.IsSuccessStatusCode ? JsonConvert.DeserializeObject<Response>(responseBody) : null;
         Console.WriteLine("cant: " + response?.data?.Count.ToString());
         // Results are assigned by index, so this relies on the API returning one entry per message
         // in send order; a message without an entry is stored as failed.
